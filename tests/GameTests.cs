@@ -169,6 +169,18 @@ public class GameTests
     }
 
     [Fact]
+    public void UndoAfterASwipeThatDidNothingRestoresTheScoreOfBeforeTheMove()
+    {
+        Program.Load(false);
+        run("click Fast", "start 3 1 1 1");
+        lay("9211", "1111", "1155", "1198");
+        run("swipe 1 1 right", "swipe 4 4 left", "swipe 1 1 right");
+        string screen = run("click Revoke");
+        Assert.Equal("1121 1211 1155 1198", board());
+        Assert.Equal("分数:3", line(screen, "Text_Score"));
+    }
+
+    [Fact]
     public void PauseStopsSwipesUntilResume()
     {
         Program.Load(false);
