@@ -120,7 +120,8 @@ public class GameTests
         run("click Fast", "start 3 1 1 1");
         lay("..4.", ".6..", "759.", "...2");
         string screen = run("swipe 3 1 right");
-        // 7 + 5 leaves 2; one goes to the 6 above and the 9, which passes one on to the 4 and the 2.
+        // 7 + 5 leaves 2; one goes to the 6 above and the 9, which passes one on to the 4 and back to
+        // the merged 2; the 2 at the bottom right is in no line with them.
         expect_with_new_digit("..5.", ".7..", ".3..", "...2");
         Assert.Equal("分数:5", line(screen, "Text_Score"));
     }
