@@ -772,14 +772,15 @@ public class GameRuntime : MonoBehaviour
         NumberItem num_left = findCanCarry(num, SwipeDirection.Left);
         NumberItem num_right = findCanCarry(num, SwipeDirection.Right);
         // Every recipient is found before any is changed, so a carry does not see values written
-        // by its sibling carries. The order is up, down, left, then right.
+        // by its sibling carries, but one that an earlier chain has wrapped to 0 is now empty and
+        // gets none. The order is up, down, left, then right.
         if (num_up != null)
             carrySub(num_up, value, carrySub);
-        if (num_down != null)
+        if (num_down != null && num_down.Num != 0)
             carrySub(num_down, value, carrySub);
-        if (num_left != null)
+        if (num_left != null && num_left.Num != 0)
             carrySub(num_left, value, carrySub);
-        if (num_right != null)
+        if (num_right != null && num_right.Num != 0)
             carrySub(num_right, value, carrySub);
     }
 

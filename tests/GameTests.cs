@@ -124,6 +124,15 @@ public class GameTests
         // the merged 2; the 2 at the bottom right is in no line with them.
         expect_with_new_digit("..5.", ".7..", ".3..", "...2");
         Assert.Equal("分数:5", line(screen, "Text_Score"));
+
+        // 5 + 5 leaves an empty cell between two 9s: the upper 9's carry empties the lower one, which
+        // then gets no second carry of its own.
+        Program.Load(false);
+        run("click Fast", "start 3 1 1 1");
+        lay(".9..", "55..", ".9..");
+        screen = run("swipe 2 1 right");
+        expect_with_new_digit("....", "....", "....", "....");
+        Assert.Equal("分数:3", line(screen, "Text_Score"));
     }
 
     [Fact]
