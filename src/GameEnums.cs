@@ -1,11 +1,3 @@
-using System;
-using DG.Tweening;
-using UnityEngine;
-using UnityEngine.EventSystems;
-using Random = UnityEngine.Random;
-using UnityEngine.UI;
-using Vector2 = UnityEngine.Vector2;
-
 public enum GameMode
 {
     Normal,

@@ -556,14 +556,6 @@ namespace UnityEngine.Events
     }
 }
 
-namespace UnityEngine.EventSystems
-{
-    /// <summary>Only so that the namespace that src/GameRuntime.2.cs names is there.</summary>
-    public class EventSystem : MonoBehaviour
-    {
-    }
-}
-
 namespace UnityEngine.UI
 {
     using UnityEngine.Events;
