@@ -282,7 +282,7 @@ public class GameRuntime : MonoBehaviour
             {
                 // Move and carry counts are saved before any change so undo can restore them, once
                 // the swipe is known to make a move.
-                relpaceRevokeScoreContent();
+                replaceRevokeScoreContent();
                 // Merge: the sum keeps its last digit, for example 7 + 5 = 12 leaves 2, and one is
                 // carried outward from the merged cell.
                 touchNum.Num = 0;
@@ -297,7 +297,7 @@ public class GameRuntime : MonoBehaviour
         // digit or the board edge.
         if (neighbor.Num == 0)//如果邻居是空，向着滑动的方向寻找一直知道找到一个有值的数,改值与Num相加，如果不足会，直接移动到此临值得后面一个，如果超过10，此值减10，赋予找到的那个值
         {
-            relpaceRevokeScoreContent();
+            replaceRevokeScoreContent();
             NumberItem notZero = findCanMove(neighbor, dir);
             // findCanMove returned an empty cell only when it ran off the edge, so the digit moves
             // to that last empty cell.
@@ -358,7 +358,7 @@ public class GameRuntime : MonoBehaviour
                 return;
             else if (add > 9)
             {
-                relpaceRevokeScoreContent();
+                replaceRevokeScoreContent();
                 CanOperation = false;
                 // The moving value is kept before the cell is cleared, because the animation and
                 // the callback both need it after touchNum.Num is 0.
@@ -378,7 +378,7 @@ public class GameRuntime : MonoBehaviour
 
         if (neighbor.Num == 0)//如果邻居是空，向着滑动的方向寻找一直知道找到一个有值的数,改值与Num相加，如果不足会，直接移动到此临值得后面一个，如果超过10，此值减10，赋予找到的那个值
         {
-            relpaceRevokeScoreContent();
+            replaceRevokeScoreContent();
             NumberItem notZero = findCanMove(neighbor, dir);
             if (notZero.Num == 0)
             {
@@ -1074,7 +1074,7 @@ public class GameRuntime : MonoBehaviour
     }
 
     private int previous_move_count, previous_carry_count;
-    private void relpaceRevokeScoreContent()
+    private void replaceRevokeScoreContent()
     {
         previous_move_count = MoveCount;
         previous_carry_count = CarryCount;
