@@ -8,10 +8,10 @@ public class GameRuntime : MonoBehaviour
     #region 成员变量
     private SwipeDirection swipeDir = SwipeDirection.Fixed;
     private NumberItem touchNum;
-    private Vector2 touPos, touPosLate;
-    private float touPosSpeed;
-    private Vector2 touPosBegan;
-    private float touPosDis;
+    private Vector2 touchPos, touchPosLate;
+    private float touchPosSpeed;
+    private Vector2 touchPosBegan;
+    private float touchPosDis;
     private Vector2 touchDeltaPos;
     public bool CanOperation = false;
     private delegate void addition_handler(NumberItem num, SwipeDirection dir, carry_sub_handler carry_sub);
@@ -123,7 +123,7 @@ public class GameRuntime : MonoBehaviour
         {
             if(Input.GetTouch(0).phase == TouchPhase.Moved)
             {
-                touPosLate = Input.GetTouch(0).position;
+                touchPosLate = Input.GetTouch(0).position;
             }
         }
     }
@@ -140,7 +140,7 @@ public class GameRuntime : MonoBehaviour
         {
             if (Input.GetTouch(0).phase == TouchPhase.Began)
             {
-                touPosBegan = Input.GetTouch(0).position;
+                touchPosBegan = Input.GetTouch(0).position;
                 Vector2 pos = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position);
                 // 64 is a layer mask with only bit 6 set, so only colliders on that layer can be
                 // picked as the touched digit.
@@ -162,14 +162,14 @@ public class GameRuntime : MonoBehaviour
         {
             if (Input.GetTouch(0).phase == TouchPhase.Moved)
             {
-                touPos = Input.GetTouch(0).position;
+                touchPos = Input.GetTouch(0).position;
                 touchDeltaPos = Input.GetTouch(0).deltaPosition.normalized;
-                touPosSpeed = Mathf.Abs(touPosLate.magnitude - touPos.magnitude);
-                touPosDis = (touPos - touPosBegan).magnitude;
+                touchPosSpeed = Mathf.Abs(touchPosLate.magnitude - touchPos.magnitude);
+                touchPosDis = (touchPos - touchPosBegan).magnitude;
 
                 // A swipe counts only after the finger has gone 120 screen pixels from where it
                 // began. Shorter drags stay Fixed, so no move is made.
-                if (touPosDis >= 120)
+                if (touchPosDis >= 120)
                 {
                     // The direction comes from the last frame's normalized delta, not from the
                     // whole drag. |y| < 0.5 means horizontal, so a delta of (0.8, 0.6) counts as
