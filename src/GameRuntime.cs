@@ -1055,12 +1055,12 @@ public class GameRuntime : MonoBehaviour
     /// </summary>
     private List<int> getCurrentNums()
     {
-        List<int> a = new List<int>();
+        List<int> nums = new List<int>();
         foreach (NumberItem item in numItems)
         {
-            a.Add(item.Num);
+            nums.Add(item.Num);
         }
-        return a;
+        return nums;
     }
 
     /// <summary>
