@@ -8,8 +8,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// A test a job of ../shared/jobs.md, through the example's scene and typed commands, then the
-/// rules the jobs rest on. New digits are set to 1 where a board is laid out, and a board laid out
+/// A test for each thing the game does, through the example's scene and typed commands, then
+/// the rules those rest on. New digits are set to 1 where a board is laid out, and a board laid out
 /// full gets its new digit on the one cell that a merge empties.
 /// </summary>
 public class GameTests
